@@ -1,0 +1,7 @@
+public enum KeyboardState
+{
+    arabicKeyboard,
+    englishsmallKeyboard,
+    englishCapitalKeyboard,
+    numbersKeyboard
+}
