@@ -1,26 +1,26 @@
 using Xunit;
 using static Scene;
 
-public class GameTests : IClassFixture<Boards>
+public class GameTests : IClassFixture<StandIns>
 {
-    readonly Boards boards;
+    readonly StandIns standIns;
 
-    public GameTests(Boards boards)
+    public GameTests(StandIns standIns)
     {
-        this.boards = boards;
+        this.standIns = standIns;
     }
 
     [Fact]
     public void LocalGameCountsHitsByKeyAndByBoardThenShowsTheScore()
     {
-        Load(boards.Ports);
+        Load(standIns.Ports);
         Run("call SystemManager onStartLocalGamePressed", "wait 6");
         int target = LitTarget();
         Run("key " + (target + 1), "wait 0.02");
         Assert.NotEqual(target, LitTarget());
 
         target = LitTarget();
-        boards.Hit(target);
+        standIns.Hit(target);
         Assert.True(Until(() => LitTarget() != target, 2));
 
         Run("wait 12");

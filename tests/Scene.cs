@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -32,6 +35,14 @@ public static class Scene
             Kiosk.Execute(command);
     }
 
+    // Types on the on-screen keyboard into the field NAME.
+    public static void Type(string field, string text)
+    {
+        Run("call Keyboard SetInputField " + field);
+        foreach (char letter in text)
+            Run("click " + letter);
+    }
+
     public static bool Until(Func<bool> condition, double seconds = 10)
     {
         Stopwatch clock = Stopwatch.StartNew();
@@ -50,20 +61,47 @@ public static class Scene
         Enumerable.Range(0, 6).Single(i => Object("Target" + i).GetComponent<Image>().color.Equals(new Color(0, 1, 0)));
 }
 
-// The stand-in boards (stubs/arduinos.sh) in a folder of their own.
-public sealed class Boards : IDisposable
+// The stand-ins a test class plays against: the boards (stubs/arduinos.sh) and the admin server, which
+// WEB_HOST points the game at, each in a place of its own.
+public sealed class StandIns : IDisposable
 {
     readonly string folder = Directory.CreateTempSubdirectory("arduino").FullName;
-    readonly Process process;
+    readonly Process boards;
+    Process server;
+    public readonly string Url;
 
-    public Boards()
+    public StandIns()
     {
-        process = Process.Start("bash", new[] { Path.Combine(Scene.Repo, "stubs", "arduinos.sh"), folder });
+        boards = Process.Start("bash", new[] { Path.Combine(Scene.Repo, "stubs", "arduinos.sh"), folder });
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Environment.SetEnvironmentVariable("WEB_HOST", Url);
+        StartServer();
         SpinWait.SpinUntil(() => Enumerable.Range(0, 6).All(i => File.Exists(Device(i))), 5000);
     }
 
     public string[] Ports => Enumerable.Range(0, 6).Select(i => Path.Combine(folder, "port" + i)).ToArray();
     public string Device(int board) => Path.Combine(folder, "dev" + board);
     public void Hit(int board) => File.WriteAllText(Device(board), "5\n");
-    public void Dispose() => process.Kill(true);
+
+    public void StartServer()
+    {
+        server = Process.Start("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "ScoreServer.dll"), "--urls", Url });
+        using HttpClient client = new HttpClient();
+        SpinWait.SpinUntil(() => client.GetAsync(Url).ContinueWith(t => t.IsCompletedSuccessfully).Result, 20000);
+    }
+
+    public void StopServer()
+    {
+        server.Kill();
+        server.WaitForExit();
+    }
+
+    public void Dispose()
+    {
+        StopServer();
+        boards.Kill(true);
+    }
 }

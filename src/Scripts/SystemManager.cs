@@ -152,6 +152,7 @@ public class SystemManager : MonoBehaviour
         {
             instance.SwitchLED(i, false, false);
         }
+        instance.StartCoroutine(instance.AllUsers());
     }
 
     private void FixedUpdate()
@@ -319,6 +320,8 @@ public class SystemManager : MonoBehaviour
         }
         leaderboard.elements.Add(new LeaderboardElement(userName, score.ToString()));
         GoToScreen(2);
+        if (userName != "")
+            StartCoroutine(SubmitPlayerData(() => StartCoroutine(AllUsers()), () => { }));
     }
     private void ProcessGUI()
     {

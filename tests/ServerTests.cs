@@ -1,0 +1,77 @@
+using Xunit;
+using static Scene;
+
+public class ServerTests : IClassFixture<StandIns>
+{
+    readonly StandIns standIns;
+
+    public ServerTests(StandIns standIns)
+    {
+        this.standIns = standIns;
+    }
+
+    [Fact]
+    public void StartButtonGoesToTheLogInOnlyWhenTheInternetAnswers()
+    {
+        Load(standIns.Ports);
+        Run("click Start");
+        Assert.True(Until(() => Active("Screen1")));
+
+        standIns.StopServer();
+        Load(standIns.Ports);
+        Run("click Start", "wait 1");
+        Assert.True(Active("Screen0"));
+        Assert.False(Active("Screen1"));
+        standIns.StartServer();
+    }
+
+    [Fact]
+    public void LogInChecksTheEmailFormatThenAsksTheServer()
+    {
+        Load(standIns.Ports);
+        Run("call SystemManager GoToScreen 1");
+        Type("Email", "layla");
+        Type("Password", "sunrisex");
+        Run("click Submit");
+        Assert.Equal("Incorrect Email format", Text("LoginErrorText"));
+        Assert.True(Active("Submit"));
+
+        Type("Email", "@example.com");
+        Run("click Submit");
+        Assert.True(Until(() => Text("LoginErrorText") == "Wrong password"));
+        Assert.True(Active("Screen1"));
+
+        Run("call Keyboard SetInputField Password", "click BackSpace", "click Submit");
+        Assert.True(Until(() => Active("Screen2")));
+        Assert.Equal("Layla SCORE", Text("PlayerName"));
+    }
+
+    [Fact]
+    public void LoggedInGameUploadsItsScoreAndTheLeaderboardShowsItFirst()
+    {
+        Load(standIns.Ports);
+        Run("call SystemManager GoToScreen 1");
+        Type("Email", "omar@example.com");
+        Type("Password", "falcon");
+        Run("click Submit");
+        Assert.True(Until(() => Active("Screen2")));
+        Run("wait 6");
+        Run("key " + (LitTarget() + 1), "wait 12");
+        Assert.True(Until(() => Text("LeaderboardScore") == "1\n0\n0\n"));
+        Assert.Equal("Omar Khalil\nLayla Haddad\nSara Mansour\n", Text("LeaderboardName"));
+    }
+
+    [Fact]
+    public void NetworkWatcherRaisesDisconnectedThenResetsTheKioskOnReconnect()
+    {
+        Load(standIns.Ports);
+        Run("call SystemManager GoToScreen 1");
+        standIns.StopServer();
+        Assert.True(Until(() => Active("NoInternet")));
+        Assert.True(Active("Screen1"));
+
+        standIns.StartServer();
+        Assert.True(Until(() => Active("Screen0")));
+        Assert.False(Active("NoInternet"));
+    }
+}
