@@ -322,6 +322,7 @@ public class SystemManager : MonoBehaviour
         GoToScreen(2);
         if (userName != "")
             StartCoroutine(SubmitPlayerData(() => StartCoroutine(AllUsers()), () => { }));
+        ScheduleRestart();
     }
     private void ProcessGUI()
     {
@@ -492,6 +493,8 @@ public class SystemManager : MonoBehaviour
             process1.Start();
 
             process1.StandardOutput.ReadToEnd();
+            process1.WaitForExit();
+            int headers_idx = process1.ExitCode;
         }
         catch (Exception e)
         {
@@ -499,8 +502,6 @@ public class SystemManager : MonoBehaviour
         }
         finally
         {
-            int headers_idx = process1.ExitCode;
-
             process1.Dispose();
             process1 = null;
         }
