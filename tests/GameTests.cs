@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text;
 using Xunit;
 using static Scene;
 
@@ -27,5 +29,9 @@ public class GameTests : IClassFixture<StandIns>
         Assert.True(Active("Screen2"));
         Assert.Equal("2", Text("Score"));
         Assert.True(Active("Highscore"));
+
+        using FileStream board0 = File.OpenRead(standIns.Device(0));
+        byte[] sent = new byte[4096];
+        Assert.StartsWith("4\n2\n1\n4\n2\n", Encoding.ASCII.GetString(sent, 0, board0.Read(sent)));
     }
 }

@@ -43,7 +43,7 @@ public class Keyboard : MonoBehaviour
 
     public void WriteLetter(string letter)
     {
-        if (textField.contentType == TMP_InputField.ContentType.IntegerNumber)
+        if (textField.contentType == TMP_InputField.ContentType.IntegerNumber || acceptNumbersOnly)
         {
             if (Regex.IsMatch(letter, @"^[0-9]*$"))
             {
