@@ -4,22 +4,16 @@ using UnityEngine;
 using Xunit;
 using static Scene;
 
-public class KioskTests : IClassFixture<StandIns>
+[Collection("Scene")]
+public class KioskTests
 {
-    readonly StandIns standIns;
-
-    public KioskTests(StandIns standIns)
-    {
-        this.standIns = standIns;
-    }
-
     [Fact]
     public void GameEndLogsTheScoreToTheCsvAndQuitsFifteenSecondsLater()
     {
         TextWriter console = System.Console.Out;
         StringWriter log = new StringWriter();
         System.Console.SetOut(log);
-        Load(standIns.Ports);
+        Load();
         Run("call SystemManager onStartLocalGamePressed", "wait 16");
         Assert.True(Active("Screen2"));
         Assert.Matches(@"^\d+:\d+,,0\n$", File.ReadAllText(Directory.GetFiles(GameFolder, "Game Scores *.csv").Single()));
@@ -35,7 +29,7 @@ public class KioskTests : IClassFixture<StandIns>
     [Fact]
     public void DisconnectedBoardShowsTheSensorErrorAndItsButtonResetsTheKiosk()
     {
-        string[] ports = standIns.Ports;
+        string[] ports = StandIns.Ports;
         ports[5] += "-missing";
         Load(ports);
         Run("call SystemManager GoToScreen 1", "wait 0.02");
@@ -52,7 +46,7 @@ public class KioskTests : IClassFixture<StandIns>
     [Fact]
     public void SavedSettingsAreWhatTheNextStartUses()
     {
-        Load(standIns.Ports);
+        Load();
         SystemManager system = Object("SystemManager").GetComponent<SystemManager>();
         system.currentSettings.Timer = 3;
         Run("call SystemManager SaveSettingsToJson");

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -13,19 +14,24 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+[CollectionDefinition("Scene")]
+public class SceneCollection : ICollectionFixture<StandInsFixture> { }
+
 // The kiosk scene as the player loads it, in a game folder of its own, run ten times faster than real time.
 public static class Scene
 {
     public static readonly string Repo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
     public static string GameFolder;
+    public static StandInsFixture StandIns;
 
+    // Loads the scene with the given serial ports, else those of the stand-in boards.
     public static void Load(params string[] ports)
     {
         GameFolder = Directory.CreateTempSubdirectory("fastfeet").FullName;
         File.Copy(Path.Combine(AppContext.BaseDirectory, "settings.txt"), Path.Combine(GameFolder, "settings.txt"));
         Application.dataPath = Path.Combine(GameFolder, "Data");
         Kiosk.FrameSeconds = 0.002;
-        Kiosk.Load(ports);
+        Kiosk.Load(ports.Length > 0 ? ports : StandIns.Ports);
         Kiosk.Step();
     }
 
@@ -61,17 +67,18 @@ public static class Scene
         Enumerable.Range(0, 6).Single(i => Object("Target" + i).GetComponent<Image>().color.Equals(new Color(0, 1, 0)));
 }
 
-// The stand-ins a test class plays against: the boards (stubs/arduinos.sh) and the admin server, which
+// The stand-ins the tests play against: the boards (stubs/arduinos.sh) and the admin server, which
 // WEB_HOST points the game at, each in a place of its own.
-public sealed class StandIns : IDisposable
+public sealed class StandInsFixture : IDisposable
 {
     readonly string folder = Directory.CreateTempSubdirectory("arduino").FullName;
     readonly Process boards;
     Process server;
     public readonly string Url;
 
-    public StandIns()
+    public StandInsFixture()
     {
+        Scene.StandIns = this;
         boards = Process.Start("bash", new[] { Path.Combine(Scene.Repo, "stubs", "arduinos.sh"), folder });
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -80,6 +87,26 @@ public sealed class StandIns : IDisposable
         Environment.SetEnvironmentVariable("WEB_HOST", Url);
         StartServer();
         SpinWait.SpinUntil(() => Enumerable.Range(0, 6).All(i => File.Exists(Device(i))), 5000);
+        for (int i = 0; i < 6; i++)
+            new Thread(Receive) { IsBackground = true }.Start(i);
+    }
+
+    // What the game sends to each board.
+    public readonly StringBuilder[] Sent = Enumerable.Range(0, 6).Select(i => new StringBuilder()).ToArray();
+
+    void Receive(object board)
+    {
+        byte[] buffer = new byte[256];
+        try
+        {
+            using FileStream device = File.OpenRead(Device((int)board));
+            for (int n; (n = device.Read(buffer)) > 0;)
+                lock (Sent)
+                    Sent[(int)board].Append(Encoding.ASCII.GetString(buffer, 0, n));
+        }
+        catch (IOException)
+        {
+        }
     }
 
     public string[] Ports => Enumerable.Range(0, 6).Select(i => Path.Combine(folder, "port" + i)).ToArray();

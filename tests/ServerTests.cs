@@ -1,34 +1,28 @@
 using Xunit;
 using static Scene;
 
-public class ServerTests : IClassFixture<StandIns>
+[Collection("Scene")]
+public class ServerTests
 {
-    readonly StandIns standIns;
-
-    public ServerTests(StandIns standIns)
-    {
-        this.standIns = standIns;
-    }
-
     [Fact]
     public void StartButtonGoesToTheLogInOnlyWhenTheInternetAnswers()
     {
-        Load(standIns.Ports);
+        Load();
         Run("click Start");
         Assert.True(Until(() => Active("Screen1")));
 
-        standIns.StopServer();
-        Load(standIns.Ports);
+        StandIns.StopServer();
+        Load();
         Run("click Start", "wait 1");
         Assert.True(Active("Screen0"));
         Assert.False(Active("Screen1"));
-        standIns.StartServer();
+        StandIns.StartServer();
     }
 
     [Fact]
     public void LogInChecksTheEmailFormatThenAsksTheServer()
     {
-        Load(standIns.Ports);
+        Load();
         Run("call SystemManager GoToScreen 1");
         Type("Email", "layla");
         Type("Password", "sunrisex");
@@ -49,7 +43,7 @@ public class ServerTests : IClassFixture<StandIns>
     [Fact]
     public void LoggedInGameUploadsItsScoreAndTheLeaderboardShowsItFirst()
     {
-        Load(standIns.Ports);
+        Load();
         Run("call SystemManager GoToScreen 1");
         Type("Email", "omar@example.com");
         Type("Password", "falcon");
@@ -64,13 +58,13 @@ public class ServerTests : IClassFixture<StandIns>
     [Fact]
     public void NetworkWatcherRaisesDisconnectedThenResetsTheKioskOnReconnect()
     {
-        Load(standIns.Ports);
+        Load();
         Run("call SystemManager GoToScreen 1");
-        standIns.StopServer();
+        StandIns.StopServer();
         Assert.True(Until(() => Active("NoInternet")));
         Assert.True(Active("Screen1"));
 
-        standIns.StartServer();
+        StandIns.StartServer();
         Assert.True(Until(() => Active("Screen0")));
         Assert.False(Active("NoInternet"));
     }

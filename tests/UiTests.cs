@@ -5,19 +5,13 @@ using UnityEngine;
 using Xunit;
 using static Scene;
 
-public class UiTests : IClassFixture<StandIns>
+[Collection("Scene")]
+public class UiTests
 {
-    readonly StandIns standIns;
-
-    public UiTests(StandIns standIns)
-    {
-        this.standIns = standIns;
-    }
-
     [Fact]
     public void KeysWriteTheirNamesWithinTheFieldsRules()
     {
-        Load(standIns.Ports);
+        Load();
         TMP_InputField email = Object("Email").GetComponent<TMP_InputField>();
         email.characterLimit = 4;
         Type("Email", "abc");
@@ -34,7 +28,7 @@ public class UiTests : IClassFixture<StandIns>
     [Fact]
     public void LayoutsSwitchAndReturnAndFollowTheLanguagesAtStart()
     {
-        Load(standIns.Ports);
+        Load();
         Assert.True(Active("ArabicButton") && Active("EnglishButton") && Active("EnglishSmall"));
         Run("call Keyboard SwitchToKeyboard 2");
         Assert.True(Active("EnglishCapital") && !Active("EnglishSmall") && !Active("Arabic") && !Active("Numbers"));
@@ -43,7 +37,7 @@ public class UiTests : IClassFixture<StandIns>
         Run("click ArabicButton");
         Assert.True(Active("Arabic") && !Active("EnglishSmall"));
 
-        Kiosk.Load(standIns.Ports);
+        Kiosk.Load(StandIns.Ports);
         typeof(Keyboard).GetField("IncludeEnglishKeyboard", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(Object("Keyboard").GetComponent<Keyboard>(), false);
         Kiosk.Step();
@@ -53,7 +47,7 @@ public class UiTests : IClassFixture<StandIns>
     [Fact]
     public void PasswordRevealSwitchesTheFieldAndTheTextMirrorsIt()
     {
-        Load(standIns.Ports);
+        Load();
         TMP_InputField password = Object("Password").GetComponent<TMP_InputField>();
         Type("Password", "abc");
         Run("call SystemManager onPasswordRevealChanged true");
@@ -66,7 +60,7 @@ public class UiTests : IClassFixture<StandIns>
     [Fact]
     public void KeyboardSlidesInAndOutOverItsDuration()
     {
-        Load(standIns.Ports);
+        Load();
         Run("call KeyboardManager SlideIn", "wait 0.1");
         Assert.InRange(Object("Keyboard").transform.localPosition.y, 1, 399);
         Run("wait 0.22");
@@ -78,7 +72,7 @@ public class UiTests : IClassFixture<StandIns>
     [Fact]
     public void ScaleTweensToZeroAndOneAndThePulsarStaysAroundOne()
     {
-        Load(standIns.Ports);
+        Load();
         Run("call Logo ScaleZero", "wait 0.52");
         Assert.Equal(0, Object("Logo").transform.localScale.x);
         Run("call Logo ScaleOne", "wait 0.52");
@@ -98,7 +92,7 @@ public class UiTests : IClassFixture<StandIns>
     [Fact]
     public void DataFileIsReadFromTheDataFolderOrNullWhenMissing()
     {
-        Load(standIns.Ports);
+        Load();
         Directory.CreateDirectory(Application.dataPath);
         File.WriteAllText(Application.dataPath + "/players.json", "[]");
         Assert.Equal("[]", new FileOperator().ReadFile("/players.json"));
