@@ -43,10 +43,10 @@ public static class Kiosk
 
         while (!Application.quitRequested)
         {
-            if (!commands.TryTake(out string command))
+            if (commands.TryTake(out string command))
+                PlayerLoop.Guard(() => Execute(command));
+            else
                 Step();
-            else if (!PlayerLoop.Guard(() => Execute(command)))
-                Console.WriteLine("usage: click NAME | call NAME METHOD [ARG] | key N | wait S | show | quit");
         }
     }
 
@@ -85,19 +85,18 @@ public static class Kiosk
         system.MultiArduinoFramework = Add<MultiArduinoManager>("ArduinoManager");
         Set(system.MultiArduinoFramework, "portNames", ports.ToList());
 
-        GameObject panel = Make("ErrorPanel", null, false);
-        system.errorNotifier = panel.AddComponent<ErrorNotifier>();
-        system.errorNotifier.backgrounds = new Image[2];
-        system.errorNotifier.titles = new Text[2];
-        system.errorNotifier.messages = new Text[2];
+        ErrorNotifier errors = system.errorNotifier = Make("ErrorPanel", null, false).AddComponent<ErrorNotifier>();
+        errors.backgrounds = new Image[2];
+        errors.titles = new Text[2];
+        errors.messages = new Text[2];
         for (int i = 0; i < 2; i++)
         {
-            system.errorNotifier.backgrounds[i] = Make("ErrorBackground" + i, panel, false).AddComponent<Image>();
-            system.errorNotifier.titles[i] = Add<Text>("ErrorTitle" + i, system.errorNotifier.backgrounds[i].gameObject);
-            system.errorNotifier.messages[i] = Add<Text>("ErrorMessage" + i, system.errorNotifier.backgrounds[i].gameObject);
+            errors.backgrounds[i] = Make("ErrorBackground" + i, errors.gameObject, false).AddComponent<Image>();
+            errors.titles[i] = Add<Text>("ErrorTitle" + i, errors.backgrounds[i].gameObject);
+            errors.messages[i] = Add<Text>("ErrorMessage" + i, errors.backgrounds[i].gameObject);
         }
-        system.errorNotifier.buttons = new[] { Button("ErrorButton", system.errorNotifier.backgrounds[1].gameObject, null) };
-        system.errorNotifier.buttons[0].gameObject.AddComponent<Text>();
+        errors.buttons = new[] { Button("ErrorButton", errors.backgrounds[1].gameObject, null) };
+        errors.buttons[0].gameObject.AddComponent<Text>();
 
         Text noInternet = Make("NoInternet", null, false).AddComponent<Text>();
         noInternet.text = "No internet connection";
