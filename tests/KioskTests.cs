@@ -44,14 +44,17 @@ public class KioskTests
     }
 
     [Fact]
-    public void SavedSettingsAreWhatTheNextStartUses()
+    public void StartResetsTheFieldsAndScreenAndUsesTheSavedSettings()
     {
         Load();
         SystemManager system = Object("SystemManager").GetComponent<SystemManager>();
         system.currentSettings.Timer = 3;
         Run("call SystemManager SaveSettingsToJson");
         system.currentSettings.Timer = 10;
-        Run("call SystemManager OnStart", "wait 0.02");
+        Type("Email", "a");
+        Run("call SystemManager GoToScreen 2", "call SystemManager OnStart", "wait 0.02");
         Assert.Equal("3", Text("Timer"));
+        Assert.Equal("", Text("Email"));
+        Assert.True(Active("Screen0"));
     }
 }
