@@ -188,21 +188,21 @@ public static class Kiosk
         throw new MissingMethodException(target.name, method);
     }
 
+    public static string TextOf(GameObject o) =>
+        o.GetComponent<Text>()?.text ?? o.GetComponent<TextMeshProUGUI>()?.text ?? o.GetComponent<TMP_InputField>()?.text;
+
     static void Show()
     {
         foreach (GameObject o in PlayerLoop.Objects.Where(o => o.activeInHierarchy))
         {
             List<string> shown = new List<string>();
-            foreach (Component c in o.GetComponents<Component>())
-            {
-                string text = c is Text t ? t.text : c is TextMeshProUGUI tmp ? tmp.text : (c as TMP_InputField)?.text;
-                if (c is TMP_InputField field && field.contentType == TMP_InputField.ContentType.Password)
-                    text = new string('*', text.Length);
-                if (text != null)
-                    shown.Add("\"" + text.Replace("\n", "\\n") + "\"");
-                if (c is Image image)
-                    shown.Add(string.Format(CultureInfo.InvariantCulture, "color {0} fill {1:0.##}", image.color, image.fillAmount));
-            }
+            string text = TextOf(o);
+            if (o.GetComponent<TMP_InputField>()?.contentType == TMP_InputField.ContentType.Password)
+                text = new string('*', text.Length);
+            if (text != null)
+                shown.Add("\"" + text.Replace("\n", "\\n") + "\"");
+            if (o.GetComponent<Image>() is Image image)
+                shown.Add(string.Format(CultureInfo.InvariantCulture, "color {0} fill {1:0.##}", image.color, image.fillAmount));
             if (o.transform.localPosition.y != 0)
                 shown.Add(string.Format(CultureInfo.InvariantCulture, "y {0:0.#}", o.transform.localPosition.y));
             if (!o.transform.localScale.Equals(Vector3.one))

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -60,8 +59,7 @@ public static class Scene
     public static GameObject Object(string name) => Kiosk.Find(name, false);
     public static bool Active(string name) => Object(name).activeInHierarchy;
 
-    public static string Text(string name) =>
-        Object(name).GetComponent<TextMeshProUGUI>()?.text ?? Object(name).GetComponent<Text>()?.text ?? Object(name).GetComponent<TMP_InputField>().text;
+    public static string Text(string name) => Kiosk.TextOf(Object(name));
 
     public static int LitTarget() =>
         Enumerable.Range(0, 6).Single(i => Object("Target" + i).GetComponent<Image>().color.Equals(new Color(0, 1, 0)));
