@@ -96,7 +96,7 @@ public static class Kiosk
             errors.messages[i] = Add<Text>("ErrorMessage" + i, errors.backgrounds[i].gameObject);
         }
         errors.buttons = new[] { Button("ErrorButton", errors.backgrounds[1].gameObject, null) };
-        errors.buttons[0].gameObject.AddComponent<Text>();
+        Add<Text>("ErrorButtonLabel", errors.buttons[0].gameObject);
 
         Text noInternet = Make("NoInternet", null, false).AddComponent<Text>();
         noInternet.text = "No internet connection";

@@ -5,7 +5,7 @@ using static Scene;
 public class GameTests
 {
     [Fact]
-    public void LocalGameCountsHitsByKeyAndByBoardThenShowsTheScore()
+    public void LocalGameCountsHitsByKeyAndByBoardThenShowsTheScoreAndPlaysByKeyOnFewerThanSixBoards()
     {
         Load();
         lock (StandIns.Sent)
@@ -26,5 +26,11 @@ public class GameTests
 
         lock (StandIns.Sent)
             Assert.StartsWith("4\n2\n1\n4\n2\n", StandIns.Sent[0].ToString());
+
+        Load(StandIns.Ports[..5]);
+        Run("call SystemManager onStartLocalGamePressed", "wait 6");
+        target = LitTarget();
+        Run("key " + (target + 1), "wait 0.02");
+        Assert.NotEqual(target, LitTarget());
     }
 }

@@ -8,11 +8,11 @@ using static Scene;
 public class KioskTests
 {
     [Fact]
-    public void GameEndLogsTheScoreToTheCsvAndQuitsFifteenSecondsLater()
+    public void GameEndLogsTheScoreToTheCsvThenLaunchesTheGameAndQuitsFifteenSecondsLater()
     {
-        TextWriter console = System.Console.Out;
-        StringWriter log = new StringWriter();
-        System.Console.SetOut(log);
+        string game = Path.Combine(System.AppContext.BaseDirectory, "FastFeet.exe");
+        File.WriteAllText(game, "#!/bin/sh\nsleep 1\ntouch restarted\n");
+        File.SetUnixFileMode(game, UnixFileMode.UserRead | UnixFileMode.UserExecute);
         Load();
         Run("call SystemManager onStartLocalGamePressed", "wait 16");
         Assert.True(Active("Screen2"));
@@ -20,9 +20,11 @@ public class KioskTests
         Run("wait 14.5");
         Assert.False(Application.quitRequested);
         Run("wait 1");
-        System.Console.SetOut(console);
         Assert.True(Application.quitRequested);
-        Assert.Contains("Run error", log.ToString());
+        string restarted = Path.Combine(GameFolder, "restarted");
+        Assert.False(File.Exists(restarted));
+        Assert.True(Until(() => File.Exists(restarted)));
+        File.Delete(game);
         Assert.True(Active("Screen0"));
     }
 
@@ -36,7 +38,7 @@ public class KioskTests
         Assert.True(Active("ErrorPanel"));
         Assert.Equal("Sensor Error", Text("ErrorTitle1"));
         Assert.StartsWith("Sensor at (" + ports[5] + ") is not connected", Text("ErrorMessage1"));
-        Assert.Equal("Restart", Text("ErrorButton"));
+        Assert.Equal("Restart", Text("ErrorButtonLabel"));
 
         Run("click ErrorButton");
         Assert.False(Active("ErrorPanel"));

@@ -79,13 +79,17 @@ public class ServerTests
     }
 
     [Fact]
-    public void NetworkWatcherRaisesDisconnectedThenResetsTheKioskOnReconnect()
+    public void NetworkLossRaisesDisconnectedAndFailsTheLogInThenReconnectResetsTheKiosk()
     {
         Load();
         Run("call SystemManager GoToScreen 1");
         StandIns.StopServer();
         Assert.True(Until(() => Active("NoInternet")));
         Assert.True(Active("Screen1"));
+        Type("Email", "omar@example.com");
+        Type("Password", "falcon");
+        Run("click Submit");
+        Assert.True(Until(() => Active("Submit") && Text("LoginErrorText") != ""));
 
         StandIns.StartServer();
         Assert.True(Until(() => Active("Screen0")));

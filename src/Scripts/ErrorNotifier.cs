@@ -26,7 +26,7 @@ public class ErrorNotifier : MonoBehaviour
             item.text = message;
         }
 
-        buttons[0].GetComponent<Text>().text = buttonText;
+        buttons[0].GetComponentInChildren<Text>().text = buttonText;
         buttons[0].onClick.AddListener(onPress);
     }
 

@@ -165,7 +165,7 @@ public class SystemManager : MonoBehaviour
     {
         if (MultiArduinoFramework.ArduinoManagersList.Count < 6)
         {
-            ValidArduinos = true;
+            ValidArduinos = false;
         }
         else
         {
@@ -491,10 +491,6 @@ public class SystemManager : MonoBehaviour
         try
         {
             process1.Start();
-
-            process1.StandardOutput.ReadToEnd();
-            process1.WaitForExit();
-            int headers_idx = process1.ExitCode;
         }
         catch (Exception e)
         {
@@ -659,9 +655,15 @@ public class SystemManager : MonoBehaviour
                 LoginErrorMessage response = new LoginErrorMessage();
                 Debug.LogError("Login error happened");
                 Debug.LogError(webRequest.downloadHandler.text);
-                response = JsonUtility.FromJson<LoginErrorMessage>(webRequest.downloadHandler.text);
+                try
+                {
+                    response = JsonUtility.FromJson<LoginErrorMessage>(webRequest.downloadHandler.text);
+                }
+                catch (Exception)
+                {
+                }
 
-                onFail?.Invoke((string.Join(",", response.errorMessages)));
+                onFail?.Invoke(response?.errorMessages != null ? string.Join(",", response.errorMessages) : webRequest.error);
                 ToEnableSubmit.Invoke();
                 print("Enabled");
             }

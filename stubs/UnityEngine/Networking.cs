@@ -20,6 +20,7 @@ namespace UnityEngine.Networking
         static readonly HttpClient client = new HttpClient();
         readonly HttpRequestMessage request;
         public Result result;
+        public string error;
         public DownloadHandler downloadHandler = new DownloadHandler();
 
         UnityWebRequest(HttpMethod method, string url, HttpContent content = null)
@@ -47,10 +48,12 @@ namespace UnityEngine.Networking
                 using HttpResponseMessage response = await client.SendAsync(request);
                 downloadHandler.text = await response.Content.ReadAsStringAsync();
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
+                error = response.IsSuccessStatusCode ? null : "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 result = Result.ConnectionError;
+                error = e.Message;
             }
         }
 

@@ -172,6 +172,10 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public T GetComponentInChildren<T>() where T : class => InChildren<T>(gameObject);
+
+        static T InChildren<T>(GameObject o) where T : class => o.GetComponent<T>()
+            ?? PlayerLoop.objects.Where(child => child.parent == o).Select(InChildren<T>).FirstOrDefault(c => c != null);
     }
 
     public class MonoBehaviour : Component
