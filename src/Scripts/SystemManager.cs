@@ -596,8 +596,7 @@ public class SystemManager : MonoBehaviour
             //// Check if the request was successful
             if (webRequest.result == UnityWebRequest.Result.Success)
             {
-                AllUsersResponse response = new AllUsersResponse();
-                response = (AllUsersResponse)JsonUtility.FromJson(webRequest.downloadHandler.text, response.GetType());
+                AllUsersResponse response = JsonUtility.FromJson<AllUsersResponse>(webRequest.downloadHandler.text);
                 leaderboard.elements = response.users;
 
                 List<LeaderboardElement> sortedElements = leaderboard.elements.OrderByDescending(o => int.Parse(o.Score)).ToList();
@@ -641,8 +640,7 @@ public class SystemManager : MonoBehaviour
             //// Check if the request was successful
             if (webRequest.result == UnityWebRequest.Result.Success)
             {
-                LoginResponse response = new LoginResponse();
-                response = (LoginResponse)JsonUtility.FromJson(webRequest.downloadHandler.text, response.GetType());
+                LoginResponse response = JsonUtility.FromJson<LoginResponse>(webRequest.downloadHandler.text);
                 userkey = response.UserID;
                 userName = response.name;
                 // The request was successful, process the response data
