@@ -16,8 +16,10 @@ public class GameTests
         Assert.NotEqual(target, LitTarget());
 
         target = LitTarget();
+        Kiosk.FrameSeconds = 0.02; // in real time while the hit travels through the serial port
         StandIns.Hit(target);
-        Assert.True(Until(() => LitTarget() != target, 2));
+        Assert.True(Until(() => LitTarget() != target, 4));
+        Kiosk.FrameSeconds = 0.002;
 
         Run("wait 12");
         Assert.True(Active("Screen2"));
