@@ -476,21 +476,21 @@ public class SystemManager : MonoBehaviour
 
     public void Run()
     {
-        Process process1 = new Process();
-        process1.StartInfo.UseShellExecute = false;
-        process1.StartInfo.RedirectStandardOutput = true;
-        process1.StartInfo.CreateNoWindow = true;
-        process1.StartInfo.FileName = "FastFeet.exe";
-        process1.StartInfo.Arguments = "";
+        Process process = new Process();
+        process.StartInfo.UseShellExecute = false;
+        process.StartInfo.RedirectStandardOutput = true;
+        process.StartInfo.CreateNoWindow = true;
+        process.StartInfo.FileName = "FastFeet.exe";
+        process.StartInfo.Arguments = "";
         print(Path.GetDirectoryName(Application.dataPath));
         if (!string.IsNullOrEmpty(Path.GetDirectoryName(Application.dataPath)))
-            process1.StartInfo.WorkingDirectory = Path.GetDirectoryName(Application.dataPath);
+            process.StartInfo.WorkingDirectory = Path.GetDirectoryName(Application.dataPath);
         else
-            process1.StartInfo.WorkingDirectory = Application.temporaryCachePath;
+            process.StartInfo.WorkingDirectory = Application.temporaryCachePath;
 
         try
         {
-            process1.Start();
+            process.Start();
         }
         catch (Exception e)
         {
@@ -498,8 +498,7 @@ public class SystemManager : MonoBehaviour
         }
         finally
         {
-            process1.Dispose();
-            process1 = null;
+            process.Dispose();
         }
     }
 
