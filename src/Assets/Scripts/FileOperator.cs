@@ -4,17 +4,15 @@ public class FileOperator
     private string path = Application.dataPath + "\\..\\";
     public string ReadFile(string FileName)
     {
-        var x = System.IO.File.Exists(Application.dataPath + FileName);
-        if (x == true)
+        if (System.IO.File.Exists(Application.dataPath + FileName))
         {
-            var file = System.IO.File.ReadAllText(Application.dataPath + FileName);
-            return file;
+            return System.IO.File.ReadAllText(Application.dataPath + FileName);
         }
         return null;
         
     }
     private void SaveFile(string FileName,string JsonToWrite)
     {
-        System.IO.File.WriteAllText(Application.dataPath + FileName, JsonToWrite.ToString());
+        System.IO.File.WriteAllText(Application.dataPath + FileName, JsonToWrite);
     }
 }
