@@ -392,8 +392,8 @@ public class SystemManager : MonoBehaviour
 
     private void SwitchLED(int port, bool value, bool onlyLED = true)
     {
-        int k = value ? 1 : 0;
-        targets[port].color = new Color(k, k, k);
+        int brightness = value ? 1 : 0;
+        targets[port].color = new Color(brightness, brightness, brightness);
         if (!onlyLED)
         {
             targets[port].color = new Color(value ? 0 : 1, value ? 1 : 0, 0);
@@ -602,13 +602,13 @@ public class SystemManager : MonoBehaviour
 
                 LeaderboardUIName.text = "";
                 LeaderboardUIScore.text = "";
-                int limits = 0;
+                int shown = 0;
                 foreach (var item in sortedElements)
                 {
                     LeaderboardUIName.text += item.Name + "\n";
                     LeaderboardUIScore.text += item.Score + "\n";
-                    limits++;
-                    if (limits == 10)
+                    shown++;
+                    if (shown == 10)
                         break;
                 }
 
