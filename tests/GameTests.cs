@@ -16,10 +16,11 @@ public class GameTests
         Assert.NotEqual(target, LitTarget());
 
         target = LitTarget();
-        Kiosk.FrameSeconds = 0.02; // in real time while the hit travels through the serial port
+        double frameSeconds = Kiosk.FrameSeconds;
+        Kiosk.FrameSeconds = UnityEngine.Time.deltaTime; // in real time while the hit travels through the serial port
         StandIns.Hit(target);
         Assert.True(Until(() => LitTarget() != target, 4));
-        Kiosk.FrameSeconds = 0.002;
+        Kiosk.FrameSeconds = frameSeconds;
 
         Run("wait 12");
         Assert.True(Active("Screen2"));
